@@ -37,7 +37,7 @@ namespace Qualerel {
 		  if (!clicked) return hidden2;
 		  // Rows are 20 pixels high, so y = 45 selects row 2 of the depth-first order of the
 		  // visible tree.
-		  var line = mouse.Value.pt.y / 20;
+		  var line = mouse.Value.bsk.y / 20;
 		  var hit = Seq.at<T>(line).Invoke(TreeModule.depthFirst<T, FSharpFunc<Sz, Drawing>>(shownTree));
 		  if (OptionLib.IsNone(hit)) return hidden2;
 		  var key = hit.Value;
@@ -81,9 +81,11 @@ namespace Qualerel {
 		visibleTree = visibleTreeLazy.Value;
 		var hiddenSignal = hidden.Value;
 
+		// hidden is evaluated at every frame, so each mouse state is read at its own frame.
 		return SignalModule.signal.Delay(fun<Unit, Signal<FSharpFunc<Sz, Drawing>>>(_ =>
+			SignalModule.signal.Bind(hiddenSignal, fun<FSharpList<T>, Signal<FSharpFunc<Sz, Drawing>>>(h =>
 			SignalModule.signal.Bind(visibleTree, fun<Tree<T, FSharpFunc<Sz, Drawing>>, Signal<FSharpFunc<Sz, Drawing>>>(at =>
-				constant(render(tree, TreeModule.depthFirst<T, FSharpFunc<Sz, Drawing>>(at)))))));
+				constant(render(tree, TreeModule.depthFirst<T, FSharpFunc<Sz, Drawing>>(at)))))))));
 	}
   }
 }
