@@ -28,14 +28,14 @@ namespace Qualerel.Example {
 			var tree = row("Fruit", row("Apples", row("Cox"), row("Gala")), row("Pears", row("Conference"), row("Comice")));
 			WindowState latest = null;
 			SignalFrame frame = null;
-			var mouse = new Signal<FSharpOption<MouseRecord>>(fun<SignalFrame, FSharpOption<MouseRecord>>(_ => latest.bsv));
+			var mouse = new Signal<FSharpOption<MouseRecord>>(fun<SignalFrame, FSharpOption<MouseRecord>>(_ => latest.mouse));
 			var view = TreeViewModule.create(tree, mouse);
 
 			FormModule.run<IEvent<FSharpHandler<Drawing>, Drawing>, FSharpHandler<Drawing>>(fun<IEvent<FSharpHandler<WindowState>, WindowState>, IEvent<FSharpHandler<Drawing>, Drawing>>(states =>
 				EventModule.Map(fun<WindowState, Drawing>(state => {
 					latest = state;
 					frame = new SignalFrame(frame);
-					return view.Invoke(frame).Invoke(state.bsw);
+					return view.Invoke(frame).Invoke(state.size);
 				}), states)));
 			Application.Run(Application.OpenForms[0]);
 		}

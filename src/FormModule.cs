@@ -118,7 +118,7 @@ namespace Qualerel
         }
 
         /// <summary>
-        /// Replaces only the location and keeps the pressed buttons (bsl). Moving with Left held
+        /// Replaces only the location and keeps the pressed buttons. Moving with Left held
         /// therefore still reports Left.
         /// </summary>
         [Serializable]
@@ -133,12 +133,12 @@ namespace Qualerel
 
             public override MouseRecord Invoke(MouseRecord m)
             {
-                return new MouseRecord(this.pt, m.bsl);
+                return new MouseRecord(this.pt, m.buttons);
             }
         }
 
         /// <summary>
-        /// Replaces only the buttons and keeps the location (bsk). A press or release does not move
+        /// Replaces only the buttons and keeps the location. A press or release does not move
         /// the pointer.
         /// </summary>
         [Serializable]
@@ -153,7 +153,7 @@ namespace Qualerel
 
             public override MouseRecord Invoke(MouseRecord m)
             {
-                return new MouseRecord(m.bsk, this.f.Invoke(m.bsl));
+                return new MouseRecord(m.location, this.f.Invoke(m.buttons));
             }
         }
 
@@ -753,7 +753,7 @@ namespace Qualerel
         }
 
         /// <summary>
-        /// Mouse stream values become WindowState updates that keep the size (bsw) and replace only
+        /// Mouse stream values become WindowState updates that keep the size and replace only
         /// the mouse. A None value clears the mouse.
         /// </summary>
         [Serializable]
@@ -765,12 +765,12 @@ namespace Qualerel
 
             public override WindowState Invoke(FSharpOption<MouseRecord> m, WindowState w)
             {
-                return new WindowState(m, w.bsw);
+                return new WindowState(m, w.size);
             }
         }
 
         /// <summary>
-        /// Size updates keep the current mouse (bsv) and replace only the size.
+        /// Size updates keep the current mouse and replace only the size.
         /// </summary>
         [Serializable]
         internal class SetSize : OptimizedClosures.FSharpFunc<Sz, WindowState, WindowState>
@@ -781,7 +781,7 @@ namespace Qualerel
 
             public override WindowState Invoke(Sz s, WindowState w)
             {
-                return new WindowState(w.bsv, s);
+                return new WindowState(w.mouse, s);
             }
         }
     }

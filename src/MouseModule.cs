@@ -14,7 +14,7 @@ namespace Qualerel {
   [global::Microsoft.FSharp.Core.CompilationRepresentation(global::Microsoft.FSharp.Core.CompilationRepresentationFlags.ModuleSuffix)]
   public static class MouseModule {
     internal static MouseButton buttons(MouseRecord m) {
-      return m.bsl;
+      return m.buttons;
     }
     
     /// <summary>
@@ -40,7 +40,7 @@ namespace Qualerel {
     ///Return the location of the cursor as a point.
     ///</summary>
     public static Pt location(MouseRecord m) {
-      return m.bsk;
+      return m.location;
     }
     
     /// <summary>
@@ -79,7 +79,7 @@ namespace Qualerel {
         this.btn = btn;
       }
       public override bool Invoke(MouseRecord x) {
-        MouseButton a = x.bsl;
+        MouseButton a = x.buttons;
         // Same all-bits test as hasFlag, with btn as the required mask.
         return (a & btn) == btn;
       }

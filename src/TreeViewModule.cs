@@ -37,7 +37,7 @@ namespace Qualerel {
 		  if (!clicked) return hidden2;
 		  // Rows are 20 pixels high, so y = 45 selects row 2 of the depth-first order of the
 		  // visible tree.
-		  var line = mouse.Value.bsk.y / 20;
+		  var line = mouse.Value.location.y / 20;
 		  var hit = Seq.at<T>(line).Invoke(TreeModule.depthFirst<T, FSharpFunc<Sz, Drawing>>(shownTree));
 		  if (OptionLib.IsNone(hit)) return hidden2;
 		  var key = hit.Value;

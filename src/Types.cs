@@ -35,28 +35,28 @@ namespace Qualerel {
 	}
 
 	/// <summary>
-	/// The pointer's location (bsk) and the buttons held (bsl).
+	/// The pointer's location and the buttons held.
 	/// </summary>
 	public sealed class MouseRecord {
-		public readonly Pt bsk;
-		public readonly MouseButton bsl;
+		public readonly Pt location;
+		public readonly MouseButton buttons;
 
-		public MouseRecord(Pt bsk, MouseButton bsl) {
-			this.bsk = bsk;
-			this.bsl = bsl;
+		public MouseRecord(Pt location, MouseButton buttons) {
+			this.location = location;
+			this.buttons = buttons;
 		}
 	}
 
 	/// <summary>
-	/// The mouse over the window (bsv), None when it is outside, and the client size (bsw).
+	/// The mouse over the window, None when it is outside, and the client size.
 	/// </summary>
 	public sealed class WindowState {
-		public readonly FSharpOption<MouseRecord> bsv;
-		public readonly Sz bsw;
+		public readonly FSharpOption<MouseRecord> mouse;
+		public readonly Sz size;
 
-		public WindowState(FSharpOption<MouseRecord> bsv, Sz bsw) {
-			this.bsv = bsv;
-			this.bsw = bsw;
+		public WindowState(FSharpOption<MouseRecord> mouse, Sz size) {
+			this.mouse = mouse;
+			this.size = size;
 		}
 	}
 }

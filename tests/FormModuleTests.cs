@@ -21,7 +21,7 @@ namespace Qualerel.Tests {
 			FormModule.run<IEvent<FSharpHandler<Drawing>, Drawing>, FSharpHandler<Drawing>>(FSharpFunc<IEvent<FSharpHandler<WindowState>, WindowState>, IEvent<FSharpHandler<Drawing>, Drawing>>.FromConverter(events =>
 				EventModule.Map(FSharpFunc<WindowState, Drawing>.FromConverter(state => {
 					states.Add(state);
-					return DrawingModule.draw(state.bsw, FSharpFunc<Graphics, Unit>.FromConverter(gr => { gr.FillRectangle(Brushes.Black, 0, 0, 20, 20); return null; }));
+					return DrawingModule.draw(state.size, FSharpFunc<Graphics, Unit>.FromConverter(gr => { gr.FillRectangle(Brushes.Black, 0, 0, 20, 20); return null; }));
 				}), events)));
 			form = Application.OpenForms[Application.OpenForms.Count - 1];
 		}
@@ -45,10 +45,10 @@ namespace Qualerel.Tests {
 			raise("MouseMove", at(MouseButtons.None, 30, 40));
 			raise("MouseDown", at(MouseButtons.Left, 30, 40));
 			var last = states[states.Count - 1];
-			Assert.Equal(new[] { 300, 200, 300, 200 }, new[] { states[0].bsw.width, states[0].bsw.height, last.bsw.width, last.bsw.height });
-			Assert.Null(states[0].bsv);
-			Assert.Equal(new[] { 30, 40 }, new[] { last.bsv.Value.bsk.x, last.bsv.Value.bsk.y });
-			Assert.Equal(MouseButton.Left, last.bsv.Value.bsl);
+			Assert.Equal(new[] { 300, 200, 300, 200 }, new[] { states[0].size.width, states[0].size.height, last.size.width, last.size.height });
+			Assert.Null(states[0].mouse);
+			Assert.Equal(new[] { 30, 40 }, new[] { last.mouse.Value.location.x, last.mouse.Value.location.y });
+			Assert.Equal(MouseButton.Left, last.mouse.Value.buttons);
 			using (var screen = new Bitmap(300, 200)) {
 				using (var gr = Graphics.FromImage(screen))
 					gr.CopyFromScreen(form.PointToScreen(Point.Empty), Point.Empty, screen.Size);
@@ -61,16 +61,16 @@ namespace Qualerel.Tests {
 		public void ButtonsAreHeldTogetherUntilReleasedAndLeavingClearsTheMouse() {
 			raise("MouseMove", at(MouseButtons.None, 5, 6));
 			raise("MouseDown", at(MouseButtons.Left | MouseButtons.Right, 5, 6));
-			Assert.Equal(MouseButton.Left | MouseButton.Right, states[states.Count - 1].bsv.Value.bsl);
+			Assert.Equal(MouseButton.Left | MouseButton.Right, states[states.Count - 1].mouse.Value.buttons);
 			raise("MouseUp", at(MouseButtons.Left, 5, 6));
 			raise("MouseMove", at(MouseButtons.Left, 7, 8));
-			var held = states[states.Count - 1].bsv.Value;
-			Assert.Equal(new[] { 7, 8 }, new[] { held.bsk.x, held.bsk.y });
-			Assert.Equal(MouseButton.Right, held.bsl);
+			var held = states[states.Count - 1].mouse.Value;
+			Assert.Equal(new[] { 7, 8 }, new[] { held.location.x, held.location.y });
+			Assert.Equal(MouseButton.Right, held.buttons);
 			raise("MouseLeave", EventArgs.Empty);
-			Assert.Null(states[states.Count - 1].bsv);
+			Assert.Null(states[states.Count - 1].mouse);
 			raise("MouseDown", at(MouseButtons.Left, 9, 9));
-			Assert.Equal(MouseButton.Left, states[states.Count - 1].bsv.Value.bsl);
+			Assert.Equal(MouseButton.Left, states[states.Count - 1].mouse.Value.buttons);
 		}
 	}
 }
