@@ -76,19 +76,19 @@ namespace Qualerel
                 this.btn = btn;
             }
 
-            public override MouseButton Invoke(MouseButton btn2, Tuple<MouseButtons, MouseButton> tupledArg)
+            public override MouseButton Invoke(MouseButton buttons, Tuple<MouseButtons, MouseButton> tupledArg)
             {
-                MouseButtons item = tupledArg.Item1;
-                MouseButton item2 = tupledArg.Item2;
+                MouseButtons flag = tupledArg.Item1;
+                MouseButton button = tupledArg.Item2;
                 // A table entry counts only when all of its flag bits are present in btn.
                 // Left|Right therefore maps to MouseButton.Left|MouseButton.Right, and a WinForms
                 // button outside the three listed pairs, such as XButton1, adds nothing and folds
                 // to None.
-                if ((this.btn & item) == item)
+                if ((this.btn & flag) == flag)
                 {
-                    return btn2 | item2;
+                    return buttons | button;
                 }
-                return btn2;
+                return buttons;
             }
         }
 
@@ -112,8 +112,7 @@ namespace Qualerel
                 {
                     return FSharpOption<TResult>.Some(f.Invoke(empty));
                 }
-                MouseRecord record = mouse.Value;
-                return FSharpOption<TResult>.Some(f.Invoke(record));
+                return FSharpOption<TResult>.Some(f.Invoke(mouse.Value));
             }
         }
 
@@ -172,9 +171,9 @@ namespace Qualerel
                 this.btn = btn;
             }
 
-            public override MouseButton Invoke(MouseButton y)
+            public override MouseButton Invoke(MouseButton buttons)
             {
-                return this.btn | y;
+                return this.btn | buttons;
             }
         }
 
@@ -208,9 +207,9 @@ namespace Qualerel
                 this.mask = mask;
             }
 
-            public override MouseButton Invoke(MouseButton y)
+            public override MouseButton Invoke(MouseButton buttons)
             {
-                return this.mask & y;
+                return this.mask & buttons;
             }
         }
 
@@ -219,7 +218,7 @@ namespace Qualerel
             // Clearing works by masking with the complement of the released flags. Releasing Left
             // keeps Right and Middle as they were, and releasing None gives an all-ones mask that
             // leaves the buttons unchanged.
-            MouseButton mask = (MouseButton)(~(int)btn);
+            MouseButton mask = ~btn;
             return withMouse<MouseRecord>(empty, mapButtons(new FormModule.MaskButtons(mask)));
         }
 
@@ -719,11 +718,8 @@ namespace Qualerel
                         // so the wheat background fills the whole window and not just the image
                         // bounds.
                         Drawing drawing = DrawingModule.draw<Unit>(size, new FormModule.RenderImage(img));
-                        Drawing drawing2 = DrawingModule.background(drawing, System.Drawing.Color.Wheat);
-                        DrawingModule.render(drawing2, PtModule.empty, gr);
-                        // The Graphics is also disposed in finally, so on this path Dispose runs
-                        // twice. Graphics.Dispose tolerates being called a second time.
-                        gr.Dispose();
+                        Drawing onWheat = DrawingModule.background(drawing, System.Drawing.Color.Wheat);
+                        DrawingModule.render(onWheat, PtModule.empty, gr);
                         return null;
                     }
                     finally

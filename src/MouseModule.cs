@@ -79,9 +79,8 @@ namespace Qualerel {
         this.btn = btn;
       }
       public override bool Invoke(MouseRecord x) {
-        MouseButton a = x.buttons;
         // Same all-bits test as hasFlag, with btn as the required mask.
-        return (a & btn) == btn;
+        return (x.buttons & btn) == btn;
       }
     }
     
@@ -92,13 +91,13 @@ namespace Qualerel {
         this.btn = btn;
       }
       public override bool Invoke(Tuple<FSharpOption<MouseRecord>, FSharpOption<MouseRecord>> tupledArg) {
-        FSharpOption<MouseRecord> a = tupledArg.Item1;
-        FSharpOption<MouseRecord> o = tupledArg.Item2;
+        FSharpOption<MouseRecord> current = tupledArg.Item1;
+        FSharpOption<MouseRecord> previous = tupledArg.Item2;
         // A null option means no previous sample, so the first sample never counts as a click.
-        if ((!object.ReferenceEquals(o, null))) {
+        if ((!object.ReferenceEquals(previous, null))) {
           // Only the current sample is tested for the button; edge in click keeps a held button
           // from repeating.
-          return OptionModule.Exists<MouseRecord>(MouseModule.isDown(btn), a);
+          return OptionModule.Exists<MouseRecord>(MouseModule.isDown(btn), current);
         }
         else {
           return false;
