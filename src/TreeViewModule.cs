@@ -26,31 +26,31 @@ namespace Qualerel {
 	  /// </summary>
 	  static FSharpFunc<Sz,Drawing> render<T>(Tree<T, FSharpFunc<Sz, Drawing>> tree, IEnumerable<T> lines) {
 		  return fun<Sz, Drawing>(sz => DrawingModule.combine( lines.Select( (key,line) => {
-		  	var dept = TreeModule.depth<T, FSharpFunc<Sz, Drawing>>(key, tree);
-		  	var sz2 = new Sz(sz.width-dept*20, 20);
+		  	var depth = TreeModule.depth<T, FSharpFunc<Sz, Drawing>>(key, tree);
+		  	var rowSize = new Sz(sz.width-depth*20, 20);
 		  	var elem = TreeModule.value<T, FSharpFunc<Sz, Drawing>>(key).Invoke(tree);
-		  	return DrawingModule.location(elem.Invoke(sz2), new Pt(dept*20, line*20)); })));
+		  	return DrawingModule.location(elem.Invoke(rowSize), new Pt(depth*20, line*20)); })));
 		}
 
-	  static FSharpList<T> toggle<T>(bool clicked, FSharpOption<MouseRecord> mouse, Tree<T, FSharpFunc<Sz, Drawing>> shownTree, FSharpList<T> hidden2) {
+	  static FSharpList<T> toggle<T>(bool clicked, FSharpOption<MouseRecord> mouse, Tree<T, FSharpFunc<Sz, Drawing>> shownTree, FSharpList<T> hiddenKeys) {
 		  // Without a click the mouse value is not read, so it may be None.
-		  if (!clicked) return hidden2;
+		  if (!clicked) return hiddenKeys;
 		  // Rows are 20 pixels high, so y = 45 selects row 2 of the depth-first order of the
 		  // visible tree.
 		  var line = mouse.Value.location.y / 20;
 		  var hit = Seq.at<T>(line).Invoke(TreeModule.depthFirst<T, FSharpFunc<Sz, Drawing>>(shownTree));
-		  if (OptionLib.IsNone(hit)) return hidden2;
+		  if (OptionLib.IsNone(hit)) return hiddenKeys;
 		  var key = hit.Value;
 		  // A key already hidden is removed, so a second click shows its children again; otherwise
 		  // it is added at the front.
-		  var index = ListLib.TryFindIndex<T>(fun<T, bool>(y => LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(key, y)), hidden2);
+		  var index = ListLib.TryFindIndex<T>(fun<T, bool>(y => LanguagePrimitives.HashCompare.GenericEqualityIntrinsic<T>(key, y)), hiddenKeys);
 		  return OptionLib.IsNone(index)
-			  ? FSharpList<T>.Cons(key, hidden2)
-			  : List.removeAt<T>(index.Value, hidden2);
+			  ? FSharpList<T>.Cons(key, hiddenKeys)
+			  : List.removeAt<T>(index.Value, hiddenKeys);
 	  }
 
 	  public static Signal<FSharpFunc<Sz, Drawing>> create<T>(Tree<T, FSharpFunc<Sz, Drawing>> tree, Signal<FSharpOption<MouseRecord>> mouse) {
-		var lclick = MouseModule.click(MouseButton.Left, mouse);
+		var leftClick = MouseModule.click(MouseButton.Left, mouse);
 
 		Lazy<Signal<FSharpList<T>>> hidden = null; // need declaration before use:
 		Signal<Tree<T, FSharpFunc<Sz, Drawing>>> visibleTree = null;
@@ -59,22 +59,22 @@ namespace Qualerel {
 			SignalModule.signal.Delay(fun<Unit, Signal<Tree<T, FSharpFunc<Sz, Drawing>>>>(_ =>
 				SignalModule.signal.Bind(
 					SignalModule.delay(FSharpList<T>.Empty, new Lazy<Signal<FSharpList<T>>>(() => hidden.Value)),
-					fun<FSharpList<T>, Signal<Tree<T, FSharpFunc<Sz, Drawing>>>>(hidden2 =>
-						constant(hidden2.Aggregate(tree,
-							(c, b) => TreeModule.removeChildren<T, FSharpFunc<Sz, Drawing>>(b).Invoke(c))))))));
+					fun<FSharpList<T>, Signal<Tree<T, FSharpFunc<Sz, Drawing>>>>(hiddenKeys =>
+						constant(hiddenKeys.Aggregate(tree,
+							(shown, key) => TreeModule.removeChildren<T, FSharpFunc<Sz, Drawing>>(key).Invoke(shown))))))));
 
 		// Hidden depends on visibleTree, which depends on hidden; both are lazy and each reads the
 		// other's previous value through SignalModule.delay, starting from an empty list, so a
 		// click toggles against last frame's tree instead of recursing.
 		hidden = new Lazy<Signal<FSharpList<T>>>(() =>
 			SignalModule.signal.Delay(fun<Unit, Signal<FSharpList<T>>>(_ =>
-				SignalModule.signal.Bind(visibleTree, fun<Tree<T, FSharpFunc<Sz, Drawing>>, Signal<FSharpList<T>>>(at =>
+				SignalModule.signal.Bind(visibleTree, fun<Tree<T, FSharpFunc<Sz, Drawing>>, Signal<FSharpList<T>>>(shownTree =>
 					SignalModule.signal.Bind(
 						SignalModule.delay(FSharpList<T>.Empty, new Lazy<Signal<FSharpList<T>>>(() => hidden.Value)),
-						fun<FSharpList<T>, Signal<FSharpList<T>>>(hidden2 =>
-							SignalModule.signal.Bind(mouse, fun<FSharpOption<MouseRecord>, Signal<FSharpList<T>>>(o =>
-								SignalModule.signal.Bind(lclick, fun<bool, Signal<FSharpList<T>>>(lc =>
-									constant(toggle(lc, o, at, hidden2)))))))))))));
+						fun<FSharpList<T>, Signal<FSharpList<T>>>(hiddenKeys =>
+							SignalModule.signal.Bind(mouse, fun<FSharpOption<MouseRecord>, Signal<FSharpList<T>>>(mouseState =>
+								SignalModule.signal.Bind(leftClick, fun<bool, Signal<FSharpList<T>>>(clicked =>
+									constant(toggle(clicked, mouseState, shownTree, hiddenKeys)))))))))))));
 
 		// Forcing visibleTreeLazy here stores the signal before hidden's body first reads
 		// visibleTree; forcing hidden first would bind to null.
@@ -83,9 +83,9 @@ namespace Qualerel {
 
 		// hidden is evaluated at every frame, so each mouse state is read at its own frame.
 		return SignalModule.signal.Delay(fun<Unit, Signal<FSharpFunc<Sz, Drawing>>>(_ =>
-			SignalModule.signal.Bind(hiddenSignal, fun<FSharpList<T>, Signal<FSharpFunc<Sz, Drawing>>>(h =>
-			SignalModule.signal.Bind(visibleTree, fun<Tree<T, FSharpFunc<Sz, Drawing>>, Signal<FSharpFunc<Sz, Drawing>>>(at =>
-				constant(render(tree, TreeModule.depthFirst<T, FSharpFunc<Sz, Drawing>>(at)))))))));
+			SignalModule.signal.Bind(hiddenSignal, fun<FSharpList<T>, Signal<FSharpFunc<Sz, Drawing>>>(hiddenKeys =>
+			SignalModule.signal.Bind(visibleTree, fun<Tree<T, FSharpFunc<Sz, Drawing>>, Signal<FSharpFunc<Sz, Drawing>>>(shownTree =>
+				constant(render(tree, TreeModule.depthFirst<T, FSharpFunc<Sz, Drawing>>(shownTree)))))))));
 	}
   }
 }
